@@ -419,14 +419,7 @@ namespace ValidadorMIDERIO {
 
                                 //saco la cabecera original del archivo
                                 txt = txt.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "");
-                                //le agrego cabecera correspondiente para consumo soap
-                                string parameters = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n";
-                                parameters += "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"\r\n";
-                                parameters += "xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"\r\n";
-                                parameters += "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">\r\n";
-                                parameters += "<soapenv:Body>\r\n";
-                                parameters += "<validar>\r\n" + txt + " </validar>\r\n";
-                                parameters += "</soapenv:Body></soapenv:Envelope>";
+                                string parameters = SobreValidar(txt);
 
                                 txt = parameters;
                                 sr.Close();
@@ -568,6 +561,18 @@ namespace ValidadorMIDERIO {
             StreamWriter rta = new StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, archivoML), false);
             rta.WriteLine(retorno);
             rta.Close();
+        }
+
+        public static string SobreValidar(string txt) {
+            //le agrego cabecera correspondiente para consumo soap
+            string parameters = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n";
+            parameters += "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"\r\n";
+            parameters += "xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"\r\n";
+            parameters += "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">\r\n";
+            parameters += "<soapenv:Body>\r\n";
+            parameters += "<validar>\r\n" + txt + " </validar>\r\n";
+            parameters += "</soapenv:Body></soapenv:Envelope>";
+            return parameters;
         }
 
         public static string HttpPost(string uri, string parameters) {
