@@ -16,4 +16,20 @@ namespace ValidadorMIDERIO.WebServiceVALIOS {
         [return: System.ServiceModel.MessageParameterAttribute(Name="anularRecetaReturn")]
         string anularReceta(string xml);
     }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class ValidarRecetaHandlerClient : System.ServiceModel.ClientBase<ValidadorMIDERIO.WebServiceVALIOS.ValidarRecetaHandler>, ValidadorMIDERIO.WebServiceVALIOS.ValidarRecetaHandler {
+        
+        public ValidarRecetaHandlerClient() {
+        }
+        
+        public string validarReceta(string xml) {
+            return base.Channel.validarReceta(xml);
+        }
+        
+        public string anularReceta(string xml) {
+            return base.Channel.anularReceta(xml);
+        }
+    }
 }

@@ -1,0 +1,9 @@
+namespace ValidadorMIDERIO {
+    using System.ServiceProcess;
+
+    static class Program {
+        static void Main() {
+            ServiceBase.Run(new ServicioValidador());
+        }
+    }
+}
