@@ -598,8 +598,9 @@ namespace ValidadorMIDERIO {
             if (webResponse == null) {
                 return null;
             }
-            StreamReader sr = new StreamReader(webResponse.GetResponseStream());
-            return sr.ReadToEnd().Trim();
+            using (StreamReader sr = new StreamReader(webResponse.GetResponseStream())) {
+                return sr.ReadToEnd().Trim();
+            }
         }
 
 
