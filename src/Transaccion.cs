@@ -439,7 +439,7 @@ namespace ValidadorMIDERIO {
                                 DondeEstoy = "6";
 
                                 ServicePointManager.Expect100Continue = false;
-                                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls;
+                                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(
                                     (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None
                                 );
@@ -579,7 +579,7 @@ namespace ValidadorMIDERIO {
             WebRequest webRequest = WebRequest.Create(uri);
             webRequest.ContentType = "text/xml";
             webRequest.Method = "POST";
-            byte[] bytes = Encoding.ASCII.GetBytes(parameters);
+            byte[] bytes = Encoding.UTF8.GetBytes(parameters);
 
             Stream os = null;
             try { // send the Post

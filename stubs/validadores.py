@@ -28,12 +28,14 @@ def hijo(elemento, buscado):
 
 
 def respuesta(pedido, aprobada="Aprobada"):
-    """The ADESFA answer to a MensajeADESFA request: TipoMsj plus 10, its CodAccion, a new NroReferencia."""
+    """The ADESFA answer to a MensajeADESFA request: TipoMsj plus 10, its CodAccion, a new NroReferencia,
+    and the credential and the beneficiary's Apellido in the Descripcion."""
     encabezado = hijo(pedido, "EncabezadoMensaje")
     tipo = int(hijo(encabezado, "TipoMsj").text) + 10
     numero = (pedido.findtext("EncabezadoReceta/Credencial/Numero") or "").strip()
+    apellido = (pedido.findtext("EncabezadoReceta/Beneficiario/Apellido") or "").strip()
     if numero:
-        codigo, descripcion = 0, "{}: credencial {}".format(aprobada, numero)
+        codigo, descripcion = 0, "{}: credencial {}".format(aprobada, numero) + (" de " + apellido if apellido else "")
     else:
         codigo, descripcion = 1, "Rechazada: la credencial no tiene numero"
     return ("<MensajeADESFA><EncabezadoMensaje><TipoMsj>{}</TipoMsj><CodAccion>{}</CodAccion>"

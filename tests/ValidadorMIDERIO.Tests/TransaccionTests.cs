@@ -26,8 +26,8 @@ namespace ValidadorMIDERIO.Tests {
 
         [Fact]
         public void ValidadorHttpDejaRtaAntesDeTipoMsj() {
-            var rta = Mensajes.Validar(Mensajes.Receta("PROVINCIA"), out ida);
-            Assert.Contains("<Rta><CodRtaGeneral>0</CodRtaGeneral>", rta);
+            var rta = Mensajes.Validar(Mensajes.Receta("PROVINCIA").Replace("<NroDoc>", "<Apellido>Muñoz</Apellido><NroDoc>"), out ida);
+            Assert.Contains("<Rta><CodRtaGeneral>0</CodRtaGeneral><Descripcion>Aprobada: credencial 123456 de Muñoz</Descripcion>", rta);
             Assert.True(rta.IndexOf("<Rta>") < rta.IndexOf("<TipoMsj>210</TipoMsj>"));
             Assert.True(rta.IndexOf("</NroReferencia>") < rta.IndexOf("<TipoMsj>"));
         }
