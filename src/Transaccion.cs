@@ -143,6 +143,7 @@ namespace ValidadorMIDERIO {
 
                                 WebServiceVALIDACOFA.ValidacionPortClient validador01 = new ValidadorMIDERIO.WebServiceVALIDACOFA.ValidacionPortClient();
                                 resultadoTransaccion = validador01.validarXML("1.0", "000001", "X", "0", txt);
+                                validador01.Close();
 
                             } else if (validador == "500807" || validador == "10445") {
 
@@ -314,6 +315,7 @@ namespace ValidadorMIDERIO {
 
                                 //grabo los cambios
                                 doc.Save(string.Format("{0}", archivo));
+                                txt = File.ReadAllText(archivo);
 
                                 //Sobre-escribo backup con los ultimos cambios
                                 File.Delete(string.Format(@"{0}\{1}", dirBackup.FullName, archivoXML));
@@ -357,6 +359,7 @@ namespace ValidadorMIDERIO {
                                     resultadoTransaccion = ws.anularReceta(txt);
                                 else
                                     resultadoTransaccion = ws.validarReceta(txt);
+                                ws.Close();
 
                                 //limpiar XML
                                 string strResp = authBehavior.Respuesta;
@@ -433,7 +436,7 @@ namespace ValidadorMIDERIO {
                                 String uri = ObtenerValidador(validador, archivoXML);
 
                                 if (uri.Length == 0) {
-                                    return;
+                                    continue;
                                 }
 
                                 DondeEstoy = "6";
@@ -494,6 +497,9 @@ namespace ValidadorMIDERIO {
                         }
                         catch (WebException ex) {
                             var responseText = ex.Response != null ? new StreamReader(ex.Response.GetResponseStream()).ReadToEnd() : "";
+                            if (ex.Response != null) {
+                                ex.Response.Close();
+                            }
                             Match match = Regex.Match(responseText, @"<faultstring>(.*?)<\/faultstring>");
                             this.InformarError(archivoML: archivoXML, Ex: ex, contentMessage: match.Success ? match.Groups[1].Value : responseText);
 
@@ -530,7 +536,11 @@ namespace ValidadorMIDERIO {
             }
 
             try {
-                return ConfigurationManager.AppSettings["RUTA" + Financiador];
+                string ruta = ConfigurationManager.AppSettings["RUTA" + Financiador];
+                if (string.IsNullOrEmpty(ruta)) {
+                    throw new ConfigurationErrorsException("RUTA" + Financiador);
+                }
+                return ruta;
             } catch (Exception) {
                 InformarError(ArchivoXML, new Exception("El Financiador '" + Financiador + "' no es valido para la autorizacion actual."));
             }

@@ -43,8 +43,10 @@ namespace ValidadorMIDERIO {
             Transaccion transaccion = new Transaccion();
             transaccion.EnviarValidacion(dirIda, dirRta , dirBackup);
 
-            if (EnEjecucion) {
-                Tiempo.Start();
+            lock (LockObjeto) {
+                if (EnEjecucion) {
+                    Tiempo.Start();
+                }
             }
         }
 
