@@ -82,8 +82,6 @@ namespace ValidadorMIDERIO {
                                     if (validador == "500807" || validador == "10445") {
                                         xmlEncargMensaje.RemoveChild(nodoVersionMsj[0]);
                                     } else {
-                                        nodoVersionMsj = xmlEncargMensaje.GetElementsByTagName("VersionMsj");
-                                        var version = nodoVersionMsj[0].InnerText;
                                         nodoVersionMsj[0].InnerText = "3";
                                     }
                                 }
@@ -126,7 +124,7 @@ namespace ValidadorMIDERIO {
                                 setting.Indent = true;
                                 setting.Encoding = new UTF8Encoding(false);
 
-                                using (var writer = XmlWriter.Create(string.Format("{0}", archivo), setting)) {
+                                using (var writer = XmlWriter.Create(archivo, setting)) {
                                     doc.Save(writer);
                                 }
                                 DondeEstoy = "4";
@@ -314,7 +312,7 @@ namespace ValidadorMIDERIO {
                                 }
 
                                 //grabo los cambios
-                                doc.Save(string.Format("{0}", archivo));
+                                doc.Save(archivo);
                                 txt = File.ReadAllText(archivo);
 
                                 //Sobre-escribo backup con los ultimos cambios
@@ -338,7 +336,7 @@ namespace ValidadorMIDERIO {
                                 //LFIP 50651
 
                                 DondeEstoy = "3";
-                                doc.Save(string.Format("{0}", archivo));
+                                doc.Save(archivo);
 
                                 DondeEstoy = "4";
 
@@ -411,7 +409,7 @@ namespace ValidadorMIDERIO {
                                 settings.Indent = true;
                                 settings.Encoding = new UTF8Encoding(false);
 
-                                using (var writer = XmlWriter.Create(string.Format("{0}", archivo), settings)) {
+                                using (var writer = XmlWriter.Create(archivo, settings)) {
                                     doc.Save(writer);
                                 }
                                 DondeEstoy = "4";
@@ -422,10 +420,7 @@ namespace ValidadorMIDERIO {
 
                                 //saco la cabecera original del archivo
                                 txt = txt.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "");
-                                string parameters = SobreValidar(txt);
-
-                                txt = parameters;
-                                sr.Close();
+                                txt = SobreValidar(txt);
 
                                 DondeEstoy = "5";
                                 try {
@@ -481,7 +476,7 @@ namespace ValidadorMIDERIO {
                             if (!string.IsNullOrWhiteSpace(txt)) {
                                 DondeEstoy = "8.1";
                                 StreamWriter rta = new StreamWriter(string.Format(@"{0}\{1}", dirBackup.FullName, archivoXML));
-                                rta.WriteLine(txt.ToString());
+                                rta.WriteLine(txt);
                                 rta.Close();
                                 DondeEstoy = "9.1";
                             }
@@ -489,7 +484,7 @@ namespace ValidadorMIDERIO {
                             if (!string.IsNullOrWhiteSpace(resultadoTransaccion)) {
                                 DondeEstoy = "8";
                                 StreamWriter rta = new StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, archivoXML));
-                                rta.WriteLine(resultadoTransaccion.ToString());
+                                rta.WriteLine(resultadoTransaccion);
                                 rta.Close();
 
                                 DondeEstoy = "9";
@@ -520,9 +515,6 @@ namespace ValidadorMIDERIO {
 
                             }
                         }
-
-                        continue;
-
                     }
                 }
             } catch (Exception) {

@@ -68,12 +68,12 @@ namespace ValidadorMIDERIO {
                 dirIda = new DirectoryInfo(obtenerPath() + @"IDA\");
             }
             if (!dirRta.Exists) {
-                dirRta.Create(); ;
+                dirRta.Create();
                 dirRta = new DirectoryInfo(obtenerPath() + @"RTA\");
             }
 
             if (!dirBackup.Exists) {
-                dirBackup.Create(); ;
+                dirBackup.Create();
                 dirBackup = new DirectoryInfo(obtenerPath() + @"BKP\");
             }
         }
