@@ -68,19 +68,19 @@ namespace ValidadorMIDERIO {
                             node = doc.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Financiador");
                             string validador = node["Codigo"].InnerText = node["Codigo"].InnerText.Trim();
 
-                            var nodoEncargMensaje = doc.GetElementsByTagName("EncabezadoMensaje");
-                            foreach (XmlElement xmlEncargMensaje in nodoEncargMensaje) {
-                                var nodoVersionMsj = xmlEncargMensaje.GetElementsByTagName("VersionMsj");
+                            var nodoEncabezadoMensaje = doc.GetElementsByTagName("EncabezadoMensaje");
+                            foreach (XmlElement xmlEncabezadoMensaje in nodoEncabezadoMensaje) {
+                                var nodoVersionMsj = xmlEncabezadoMensaje.GetElementsByTagName("VersionMsj");
 
                                 if (nodoVersionMsj[0] == null) {
                                     if (validador != "500807" && validador != "10445") {
                                         XmlNode nuevoNodoVersionMsj = doc.CreateNode(XmlNodeType.Element, "VersionMsj", null);
                                         nuevoNodoVersionMsj.InnerText = "3";
-                                        xmlEncargMensaje.AppendChild(nuevoNodoVersionMsj);
+                                        xmlEncabezadoMensaje.AppendChild(nuevoNodoVersionMsj);
                                     }
                                 } else {
                                     if (validador == "500807" || validador == "10445") {
-                                        xmlEncargMensaje.RemoveChild(nodoVersionMsj[0]);
+                                        xmlEncabezadoMensaje.RemoveChild(nodoVersionMsj[0]);
                                     } else {
                                         nodoVersionMsj[0].InnerText = "3";
                                     }
@@ -396,10 +396,10 @@ namespace ValidadorMIDERIO {
                                     node.AppendChild(eeProvider);
 
                                 } else if (validador == "OSPBB") {
-                                    XmlNodeList devfc = doc.SelectNodes("/MensajeADESFA/DetalleReceta/Item");
-                                    foreach (XmlNode detalle in devfc) {
-                                        encabezado = detalle.SelectSingleNode("Diagnostico");
-                                        encabezado.InnerText = "Otro";
+                                    XmlNodeList items = doc.SelectNodes("/MensajeADESFA/DetalleReceta/Item");
+                                    foreach (XmlNode detalle in items) {
+                                        XmlNode diagnostico = detalle.SelectSingleNode("Diagnostico");
+                                        diagnostico.InnerText = "Otro";
                                     }
                                 }
 
@@ -496,7 +496,7 @@ namespace ValidadorMIDERIO {
                                 ex.Response.Close();
                             }
                             Match match = Regex.Match(responseText, @"<faultstring>(.*?)<\/faultstring>");
-                            this.InformarError(archivoML: archivoXML, Ex: ex, contentMessage: match.Success ? match.Groups[1].Value : responseText);
+                            this.InformarError(archivoXML: archivoXML, Ex: ex, contentMessage: match.Success ? match.Groups[1].Value : responseText);
 
                             //intento borrar el archivo fallido
                             try {
@@ -506,7 +506,7 @@ namespace ValidadorMIDERIO {
                             }
                         }
                         catch (Exception ex) {
-                            this.InformarError(archivoML: archivoXML, Ex: ex);
+                            this.InformarError(archivoXML: archivoXML, Ex: ex);
 
                             //intento borrar el archivo fallido
                             try {
@@ -550,7 +550,7 @@ namespace ValidadorMIDERIO {
             return "";
         }
 
-        private void InformarError(string archivoML, Exception Ex, string contentMessage = "") {
+        private void InformarError(string archivoXML, Exception Ex, string contentMessage = "") {
             const string tmpl = "<?xml version=\"1.0\" encoding=\"iso-8859-1\"?>\r\n" +
                                 "<MensajeADESFA><EncabezadoMensaje><Rta><CodRtaGeneral>99</CodRtaGeneral>\r\n" +
                                 "\t\t\t<Descripcion>{ERROR}</Descripcion>\r\n" +
@@ -560,7 +560,7 @@ namespace ValidadorMIDERIO {
                                 "</MensajeADESFA>\r\n";
 
             String retorno = tmpl.Replace("{ERROR}", DondeEstoy + "|" + Ex.Message + "|" + contentMessage);
-            StreamWriter rta = new StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, archivoML), false);
+            StreamWriter rta = new StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, archivoXML), false);
             rta.WriteLine(retorno);
             rta.Close();
         }
